@@ -1,0 +1,59 @@
+using System;
+using LogicModule.ObjectModel;
+using LogicModule.ObjectModel.TypeSystem;
+
+namespace fenrania.logic.Selsatia
+{
+    /// <summary>
+    ///     Implements a porportional plus integral plus derivative feedback controller.
+    /// </summary>
+	public class PIDController : PIController
+	{
+        /// <summary>
+        ///     Launches a new instance of the <see cref="PIDController"/> class.
+        /// </summary>
+        /// <param name="context"></param>
+        public PIDController(INodeContext context) : base(context)
+        {
+            LeadTime = TypeService.CreateTimeSpan("TIMESPAN", "LeadTime", TimeSpan.FromMinutes(30));
+            LeadTime.MinValue = TimeSpan.FromSeconds(1);
+        }
+
+        [Parameter(IsDefaultShown = true,
+                   DisplayOrder = 7)]
+        public TimeSpanValueObject LeadTime { get; private set; }
+
+        protected double? LastInput { get; private set; }
+
+        protected override void ComputeOutput()
+        {
+            // Compute output
+            var now = SchedulerService.Now;
+            var gain = 100 / ProportionalBand.Value;
+            var restoreGain = gain / ResetTime.Value.TotalSeconds;
+            var riseGain = gain * LeadTime.Value.TotalSeconds;
+
+            var error = SetPoint.Value - Input.Value;
+            double errorSum = 0;
+            double inputRate = 0;
+            var inputDelta = LastInput.HasValue ? Input.Value - LastInput.Value : 0;
+            if (LastExecution.HasValue)
+            {
+                var deltaTime = (now - LastExecution.Value).TotalSeconds;
+                errorSum = ErrorSum + deltaTime * error;
+                if (!deltaTime.Equals(0))
+                {
+                    inputRate = inputDelta / deltaTime;
+                }
+            }
+            var output = Clamp(gain * error + restoreGain * errorSum + riseGain * inputRate, -100, 100);
+
+            ErrorSum = errorSum;
+            LastInput = Input.Value;
+            LastOutput = output;
+            Output.Value = output;
+
+            LastExecution = now;
+        }
+    }
+}
