@@ -452,7 +452,7 @@ namespace fenrania.logic.Selsatia {
             } else {
                 last_hue -= hue_diff;
                 if (last_hue < 0) {
-                    last_hue = 1;
+                    last_hue = 0.999;
                 }
             }
             ColorRGB c = ColorRGB.FromHSL(last_hue, last_saturation, last_brightness);
@@ -527,7 +527,7 @@ namespace fenrania.logic.Selsatia {
 
                     {KNX_RGB, "3x 1Byte (0..100%)" },
                     {KNX_3BYTE, "KNX 3-Byte 3x(0..255)" },
-                    {"KNXMode", "Art der Ansteuerung" },
+                    {"KnxMode", "Art der Ansteuerung" },
 
                     {"StartDimDelay", "Zeit zwischen Schalten und Farbänderung" },
                     {"ButtonSwitchOnOff", "Umschalten" },
