@@ -148,7 +148,8 @@ namespace LogicModule.Host
         {
             var ports = Node.GetType().GetProperties()
                 .Where(property => attribute == null || property.IsDefined(attribute))
-                .Select(property => property.GetValue(Node));
+                .Select(property => property.GetValue(Node))
+                .ToList();
             return ports.OfType<IValueObject>().Concat(ports.OfType<IEnumerable<IValueObject>>().SelectMany(list => list));
         }
     }

@@ -97,7 +97,7 @@ namespace ModbusDevice
                     break;
                 case 5:
                 case 6:
-                    limit = TABLE_SIZE;
+                    limit = 1;
                     break;
                 default:
                     return ExceptionResponse(functionCode, 1);
