@@ -75,8 +75,8 @@ namespace fenrania.logic.Selsatia.Tests
             run.Send("SetPoint=21");
 
             Assert.Equal(new[] { "TimeoutSignal=False", "Output=25" }, run.Send("Input=20"));
-            // P 12.5 + I 2.5 * 0.5 * 10 s + D 250 * 0.5 / 10 s
-            Assert.Equal(new[] { "TimeoutSignal=False", "Output=37.5" }, run.Send("wait 10000", "Input=20.5"));
+            // P 12.5 + I 2.5 * 0.5 * 10 s - D 250 * 0.5 / 10 s: a rising input damps the output
+            Assert.Equal(new[] { "TimeoutSignal=False", "Output=12.5" }, run.Send("wait 10000", "Input=20.5"));
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace fenrania.logic.Selsatia
                     inputRate = inputDelta / deltaTime;
                 }
             }
-            var output = Clamp(gain * error + restoreGain * errorSum + riseGain * inputRate, -100, 100);
+            var output = Clamp(gain * error + restoreGain * errorSum - riseGain * inputRate, -100, 100);
 
             ErrorSum = errorSum;
             LastInput = Input.Value;
