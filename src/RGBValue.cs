@@ -79,7 +79,9 @@ namespace fenrania.logic.Data
             }
             set
             {
-                color = value;
+                ColorRed = value.R;
+                ColorGreen = value.G;
+                ColorBlue = value.B;
             }
         }
 
@@ -331,7 +333,7 @@ namespace fenrania.logic.Data
 
         private double CalculateIntensy(double value, double oldValue, double newValue)
         {
-            return Math.Round((value * newValue / oldValue));
+            return oldValue == 0 ? newValue : Math.Round((value * newValue / oldValue));
         }
         private void SetIntensy(double value)
         {

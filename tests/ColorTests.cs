@@ -47,6 +47,9 @@ namespace fenrania.logic.Selsatia.Tests
 
             Assert.Equal(0x0A141E28u, rgbw.To4ByteKNX(2));
             Assert.Equal(0x14283Cu, rgbw.To3ByteKNX());
+
+            rgbw.Color = System.Drawing.Color.FromArgb(200, 100, 50);
+            Assert.Equal(0xC86432u, rgbw.To3ByteKNX());
         }
 
         [Fact]
@@ -84,6 +87,12 @@ namespace fenrania.logic.Selsatia.Tests
             AssertRgb(10, 100, 50, rgb);
             rgb.SetIntensyByMaster(60, new RGBValue(20, 100, 200));
             AssertRgb(6, 30, 60, rgb);
+
+            var black = new RGBValue(0, 0, 0);
+            black.Intensy = 128;
+            AssertRgb(128, 128, 128, black);
+            black.SetIntensyByMaster(64, new RGBValue(0, 0, 0));
+            AssertRgb(64, 64, 64, black);
         }
 
         [Fact]
