@@ -8,17 +8,17 @@ namespace fenrania.logic.Selsatia
     /// <summary>
     ///     Implements a proportional plus integral feedback controller.
     /// </summary>
-	public class  PIController : LogicNodeBase
+	public class PIController : LogicNodeBase
 	{
-        private const double PERCENT_MAX = 100;
+        protected const double PERCENT_MAX = 100;
         private const double FALLBACK_MIN = 0;
         private const double FALLBACK_MAX = 100;
-        private const double OUTPUT_MIN = -100;
-        private const double OUTPUT_MAX = 100;
+        protected const double OUTPUT_MIN = -100;
+        protected const double OUTPUT_MAX = 100;
         private SchedulerToken timeoutSchedulerToken;
         
         /// <summary>
-        ///     Launches a new instance of the <see cref="PIController"/> class.
+        ///     Initializes a new instance of the <see cref="PIController"/> class.
         /// </summary>
         /// <param name="context"></param>
         public PIController(INodeContext context)
@@ -198,7 +198,7 @@ namespace fenrania.logic.Selsatia
             // Compute output
             var now = SchedulerService.Now;
             var gain = PERCENT_MAX / ProportionalBand.Value;
-            var restoreGain = gain / ResetTime.Value.TotalSeconds;
+            var integralGain = gain / ResetTime.Value.TotalSeconds;
             
             var error = SetPoint.Value - Input.Value;
             double errorSum = 0;
@@ -207,7 +207,7 @@ namespace fenrania.logic.Selsatia
                 var deltaTime = (now - LastExecution.Value).TotalSeconds;
                 errorSum = ErrorSum + deltaTime * error;
             }
-            var output = Clamp(gain * error + restoreGain * errorSum, OUTPUT_MIN, OUTPUT_MAX);
+            var output = Clamp(gain * error + integralGain * errorSum, OUTPUT_MIN, OUTPUT_MAX);
             Output.Value = output;
 
             ErrorSum = errorSum;

@@ -5,12 +5,12 @@ using LogicModule.ObjectModel.TypeSystem;
 namespace fenrania.logic.Selsatia
 {
     /// <summary>
-    ///     Implements a porportional plus integral plus derivative feedback controller.
+    ///     Implements a proportional plus integral plus derivative feedback controller.
     /// </summary>
 	public class PIDController : PIController
 	{
         /// <summary>
-        ///     Launches a new instance of the <see cref="PIDController"/> class.
+        ///     Initializes a new instance of the <see cref="PIDController"/> class.
         /// </summary>
         /// <param name="context"></param>
         public PIDController(INodeContext context) : base(context)
@@ -29,9 +29,9 @@ namespace fenrania.logic.Selsatia
         {
             // Compute output
             var now = SchedulerService.Now;
-            var gain = 100 / ProportionalBand.Value;
-            var restoreGain = gain / ResetTime.Value.TotalSeconds;
-            var riseGain = gain * LeadTime.Value.TotalSeconds;
+            var gain = PERCENT_MAX / ProportionalBand.Value;
+            var integralGain = gain / ResetTime.Value.TotalSeconds;
+            var derivativeGain = gain * LeadTime.Value.TotalSeconds;
 
             var error = SetPoint.Value - Input.Value;
             double errorSum = 0;
@@ -46,7 +46,7 @@ namespace fenrania.logic.Selsatia
                     inputRate = inputDelta / deltaTime;
                 }
             }
-            var output = Clamp(gain * error + restoreGain * errorSum - riseGain * inputRate, -100, 100);
+            var output = Clamp(gain * error + integralGain * errorSum - derivativeGain * inputRate, OUTPUT_MIN, OUTPUT_MAX);
 
             ErrorSum = errorSum;
             LastInput = Input.Value;
