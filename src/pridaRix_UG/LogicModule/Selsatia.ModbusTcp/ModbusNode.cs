@@ -13,7 +13,7 @@ public class ModbusNode : LogicNodeBase
 {
     private const Int32 NO_ERROR = 0;
     private const Int32 ERROR_ILLEGAL_FUNCTION = 1;
-    private const Int32 ERROR_ILLEGAL_DATA_ADDRES = 2;
+    private const Int32 ERROR_ILLEGAL_DATA_ADDRESS = 2;
     private const Int32 ERROR_ILLEGAL_DATA_VALUE = 3;
     private const Int32 ERROR_SLAVE_DEVICE_FAILURE = 4;
     private const Int32 ERROR_READING = 5;
@@ -36,8 +36,8 @@ public class ModbusNode : LogicNodeBase
     public static string BIT32 = "32 Bit";
     public static string [] allowedValuesForRegisterMode = { BIT16, BIT32 };
     public static string UNSIGNED = "unsigned";
-    public static string SINGED = "signed";
-    public static string [] allowedValuesForSignedMode = { UNSIGNED, SINGED };
+    public static string SIGNED = "signed";
+    public static string [] allowedValuesForSignedMode = { UNSIGNED, SIGNED };
     public static string REGISTER = "Register";
     public static string COIL = "Bit";
 
@@ -105,10 +105,7 @@ public class ModbusNode : LogicNodeBase
         {
             if(args.NewValue != args.OldValue)
             {
-                if(args.NewValue != args.OldValue)
-                {
-                    HighWordFirst = args.NewValue.Equals(BIT32) ? typeService.CreateBool("BOOL", "HighWordFirst", true) : null;
-                }
+                HighWordFirst = args.NewValue.Equals(BIT32) ? typeService.CreateBool("BOOL", "HighWordFirst", true) : null;
             }
         };
         return e;
@@ -211,28 +208,28 @@ public class ModbusNode : LogicNodeBase
     {
         if(is32 & isSigned)
         {
-            if(value > 2147483647)
+            if(value > Int32.MaxValue)
                 return false;
-            else if(value < -2147483648)
+            else if(value < Int32.MinValue)
                 return false;
         }
         else if(is32 & !isSigned)
         {
-            if(value > 4294967295)
+            if(value > UInt32.MaxValue)
                 return false;
             else if(value < 0)
                 return false;
         }
         else if(!is32 & isSigned)
         {
-            if(value > (Int32)Int16.MaxValue)
+            if(value > Int16.MaxValue)
                 return false;
-            else if(value < (Int32)Int16.MinValue)
+            else if(value < Int16.MinValue)
                 return false;
         }
         else
         {
-            if(value > (int)UInt16.MaxValue)
+            if(value > UInt16.MaxValue)
                 return false;
             else if(value < 0)
                 return false;
@@ -320,7 +317,7 @@ public class ModbusNode : LogicNodeBase
                                 {
                                     for(int n = 0; n < (Count.Value * 2); n += 2)
                                     {
-                                        if(SingedMode.Value == SINGED)
+                                        if(SingedMode.Value == SIGNED)
                                         {
                                             UInt32 w32;
                                             w32 = (UInt16)iRegs[n + 1 - w32first];
@@ -342,7 +339,7 @@ public class ModbusNode : LogicNodeBase
                                 {
                                     for(int n = 0; n < Count.Value; n++)
                                     {
-                                        if((string)SingedMode == UNSIGNED)
+                                        if(SingedMode.Value == UNSIGNED)
                                         {
                                             Registers[n].Value = (UInt16)iRegs[n];
                                         }
@@ -375,7 +372,7 @@ public class ModbusNode : LogicNodeBase
                             else if(FunctionMode.Value == FC16)
                             {
                                 bool is32 = RegisterMode.Value == BIT32;
-                                bool isSigned = SingedMode.Value == SINGED;
+                                bool isSigned = SingedMode.Value == SIGNED;
                                 bool allHaveValue = true;
                                 for(int n = 0; n < RegistersW.Count; n++)
                                 {
@@ -452,7 +449,7 @@ public class ModbusNode : LogicNodeBase
                 if(RegistersW != null)
                 {
                     bool is32Bool = RegisterMode.Value == BIT32;
-                    bool isSignedBool = SingedMode.Value == SINGED;
+                    bool isSignedBool = SingedMode.Value == SIGNED;
 
                     for(int n = 0; n < RegistersW.Count; n++)
                     {
@@ -517,7 +514,7 @@ public class ModbusNode : LogicNodeBase
                 ErrorCode.Value = ERROR_CONNECTION;
                 break;
             case "Starting address must be 0 - 65535; quantity must be 0 - 2000" :
-                ErrorCode.Value = ERROR_ILLEGAL_DATA_ADDRES;
+                ErrorCode.Value = ERROR_ILLEGAL_DATA_ADDRESS;
                 break;
             case "quantity invalid":
                 ErrorCode.Value = ERROR_ILLEGAL_DATA_VALUE;
