@@ -317,7 +317,7 @@ namespace fenrania.logic.Selsatia {
                     });
                 }
             }
-            if ((Red_RM != null && Red_RM.HasValue && Red_RM.WasSet)) {
+            if (Red_RM != null && Red_RM.HasValue && Red_RM.WasSet) {
                 last_red = Red_RM.Value * 2.55;
 
             }
@@ -490,31 +490,28 @@ namespace fenrania.logic.Selsatia {
         /// Umwandeln von RGB in KNX 3-Byte
         /// </summary>
         private double To3ByteKNX(byte red, byte green, byte blue) {
-            return (uint)((red << 16) + (green << 8) + blue);
+            return (red << 16) + (green << 8) + blue;
         }
 
         /// <summary>
         /// Umwandeln von KNX 3.Byte in R
         /// </summary>
         private byte R_From3Byte(double rgb) {
-            byte red = (byte)(((uint)rgb & 0x00FF0000) >> 16);
-            return red;
+            return (byte)(((uint)rgb & 0x00FF0000) >> 16);
         }
 
         /// <summary>
         /// Umwandeln von KNX 3.Byte in G
         /// </summary>
         private byte G_From3Byte(double rgb) {
-            byte green = (byte)(((uint)rgb & 0x0000FF00) >> 8);
-            return green;
+            return (byte)(((uint)rgb & 0x0000FF00) >> 8);
         }
 
         /// <summary>
         /// Umwandeln von KNX 3.Byte in B
         /// </summary>
         private byte B_From3Byte(double rgb) {
-            byte blue = (byte)((uint)rgb & 0x000000FF);
-            return blue;
+            return (byte)((uint)rgb & 0x000000FF);
         }
         #endregion
 
