@@ -3,7 +3,6 @@ using LogicModule.ObjectModel;
 using LogicModule.ObjectModel.TypeSystem;
 using System;
 using System.Collections.Generic;
-using System.Resources;
 
 namespace fenrania.logic.Selsatia
 {
@@ -91,7 +90,6 @@ namespace fenrania.logic.Selsatia
             {
                 if (this.Mode.Value == MODE_SINGLE_BUTTON_SWITCHING)
                 {
-                    // Mode A
                     StartDimDelay = null;
                     ButtonSwitchOnOff = _typeService.CreateBool("BOOL", "ButtonSwitchOnOff");
                     ButtonDimUpDown = null;
@@ -103,7 +101,6 @@ namespace fenrania.logic.Selsatia
                 }
                 else if (this.Mode.Value == MODE_SINGLE_BUTTON_DIMMING)
                 {
-                    // Mode B
                     StartDimDelay = CreateStartDimDelay();
                     ButtonDimUpDown = _typeService.CreateBool("BOOL", "ButtonDimUpDown");
                     ButtonSwitchOnOff = null;
@@ -115,7 +112,6 @@ namespace fenrania.logic.Selsatia
                 }
                 else if (this.Mode.Value == MODE_TWO_BUTTON_DIMMING)
                 {
-                    // Mode C
                     StartDimDelay = CreateStartDimDelay();
                     ButtonDimUpDown = null;
                     ButtonSwitchOnOff = null;
@@ -185,22 +181,16 @@ namespace fenrania.logic.Selsatia
             {
                 if (this.Mode.Value == MODE_SINGLE_BUTTON_SWITCHING)
                 {
-                    // Mode A
-
                     ExecuteButtonSwitchOrDimming(new[] { ButtonSwitchOnOff }, new bool?[] { null }, () => { });
 
                 }
                 else if (this.Mode.Value == MODE_SINGLE_BUTTON_DIMMING)
                 {
-                    // Mode B
-
                     ExecuteButtonSwitchOrDimming(new[] { ButtonDimUpDown }, new bool?[] { last_direction }, () => { last_direction = !last_direction; });
 
                 }
                 else if (this.Mode.Value == MODE_TWO_BUTTON_DIMMING)
                 {
-                    // Mode C
-
                     ExecuteButtonSwitchOrDimming(new[] { ButtonDimUp, ButtonDimDown }, new bool?[] { true, false }, () => { });
 
                 }
