@@ -29,59 +29,59 @@ namespace fenrania.logic.Data
             double g = L;
             double b = L;
 
-            double temp;
+            double max;
             if (L <= 0.5)
-                temp = L * (1 + S);
+                max = L * (1 + S);
             else
-                temp = L + S - (L * S);
+                max = L + S - (L * S);
 
-            if (temp > 0)
+            if (max > 0)
             {
-                double temp2 = 2 * L - temp;
-                double tempD = (temp - temp2) / temp;
+                double min = 2 * L - max;
+                double relativeChroma = (max - min) / max;
                 H *= 6;
                 int sextant = (int)H;
-                double fsat = H - sextant;
-                double vsf = temp * tempD * fsat;
-                double tempQ = temp2 + vsf;
-                double tempT = temp - vsf;
+                double fraction = H - sextant;
+                double offset = max * relativeChroma * fraction;
+                double rising = min + offset;
+                double falling = max - offset;
 
                 switch (sextant)
                 {
                     case 0:
-                        r = temp;
-                        g = tempQ;
-                        b = temp2;
+                        r = max;
+                        g = rising;
+                        b = min;
                         break;
 
                     case 1:
-                        r = tempT;
-                        g = temp;
-                        b = temp2;
+                        r = falling;
+                        g = max;
+                        b = min;
                         break;
 
                     case 2:
-                        r = temp2;
-                        g = temp;
-                        b = tempQ;
+                        r = min;
+                        g = max;
+                        b = rising;
                         break;
 
                     case 3:
-                        r = temp2;
-                        g = tempT;
-                        b = temp;
+                        r = min;
+                        g = falling;
+                        b = max;
                         break;
 
                     case 4:
-                        r = tempQ;
-                        g = temp2;
-                        b = temp;
+                        r = rising;
+                        g = min;
+                        b = max;
                         break;
 
                     case 5:
-                        r = temp;
-                        g = temp2;
-                        b = tempT;
+                        r = max;
+                        g = min;
+                        b = falling;
                         break;
                 }
             }
@@ -98,7 +98,7 @@ namespace fenrania.logic.Data
 
         public static float GetHue(int red, int green, int blue)
         {
-            return (float)(System.Drawing.Color.FromArgb(red, green, blue).GetHue() / 360);
+            return System.Drawing.Color.FromArgb(red, green, blue).GetHue() / 360;
         }
 
         public static float GetSaturation(int red, int green, int blue)

@@ -192,60 +192,60 @@ namespace fenrania.logic.Data
             double g = brightness;
             double b = brightness;
             double h = hue / 360;
-            double temp;
+            double max;
 
             if (brightness <= 0.5)
-                temp = brightness * (1d + saturation);
+                max = brightness * (1d + saturation);
             else
-                temp = brightness + saturation - (brightness * saturation);
+                max = brightness + saturation - (brightness * saturation);
 
-            if (temp > 0)
+            if (max > 0)
             {
-                double temp2 = 2 * brightness - temp;
-                double tempD = (temp - temp2) / temp;
+                double min = 2 * brightness - max;
+                double relativeChroma = (max - min) / max;
                 h *= 6;
                 int sextant = (int)h;
-                double fsat = h - sextant;
-                double vsf = temp * tempD * fsat;
-                double tempQ = temp2 + vsf;
-                double tempT = temp - vsf;
+                double fraction = h - sextant;
+                double offset = max * relativeChroma * fraction;
+                double rising = min + offset;
+                double falling = max - offset;
 
                 switch (sextant)
                 {
                     case 0:
-                        r = temp;
-                        g = tempQ;
-                        b = temp2;
+                        r = max;
+                        g = rising;
+                        b = min;
                         break;
 
                     case 1:
-                        r = tempT;
-                        g = temp;
-                        b = temp2;
+                        r = falling;
+                        g = max;
+                        b = min;
                         break;
 
                     case 2:
-                        r = temp2;
-                        g = temp;
-                        b = tempQ;
+                        r = min;
+                        g = max;
+                        b = rising;
                         break;
 
                     case 3:
-                        r = temp2;
-                        g = tempT;
-                        b = temp;
+                        r = min;
+                        g = falling;
+                        b = max;
                         break;
 
                     case 4:
-                        r = tempQ;
-                        g = temp2;
-                        b = temp;
+                        r = rising;
+                        g = min;
+                        b = max;
                         break;
 
                     case 5:
-                        r = temp;
-                        g = temp2;
-                        b = tempT;
+                        r = max;
+                        g = min;
+                        b = falling;
                         break;
                 }
             }
