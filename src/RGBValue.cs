@@ -8,11 +8,11 @@ namespace fenrania.logic.Data
         private RGB_COLOR rgb_color_1;
         private RGB_COLOR rgb_color_2;
         private RGB_COLOR rgb_color_3;
-        private double color_red = (double)0;
-        private double color_green = (double)0;
-        private double color_blue = (double)0;
-        private double color_white = (double)0;
-        private double intensy = (double)0;
+        private double color_red = 0;
+        private double color_green = 0;
+        private double color_blue = 0;
+        private double color_white = 0;
+        private double intensity = 0;
         private Color color;
 
         public double ColorRed
@@ -60,7 +60,7 @@ namespace fenrania.logic.Data
                 SetColorWhite(value);
             }
         }
-        public double Intensy
+        public double Intensity
         {
             get
             {
@@ -68,7 +68,7 @@ namespace fenrania.logic.Data
             }
             set
             {
-                SetIntensy(value);
+                SetIntensity(value);
             }
         }
         public Color Color
@@ -284,28 +284,28 @@ namespace fenrania.logic.Data
             return (max / 255d);
         }
 
-        private void UpdateIntensy()
+        private void UpdateIntensity()
         {
-            double intensy = 0;
-            if (this.color_red > intensy) intensy = this.color_red;
-            if (this.color_green > intensy) intensy = this.color_green;
-            if (this.color_blue > intensy) intensy = this.color_blue;
-            this.intensy = intensy;
+            double intensity = 0;
+            if (this.color_red > intensity) intensity = this.color_red;
+            if (this.color_green > intensity) intensity = this.color_green;
+            if (this.color_blue > intensity) intensity = this.color_blue;
+            this.intensity = intensity;
         }
         private void SetColorRed(double value)
         {
             color_red = value;
-            UpdateIntensy();
+            UpdateIntensity();
         }
         private void SetColorGreen(double value)
         {
             color_green = value;
-            UpdateIntensy();
+            UpdateIntensity();
         }
         private void SetColorBlue(double value)
         {
             color_blue = value;
-            UpdateIntensy();
+            UpdateIntensity();
         }
         private void SetColorWhite(double value)
         {
@@ -331,47 +331,47 @@ namespace fenrania.logic.Data
             return RGB_COLOR.BLUE;
         }
 
-        private double CalculateIntensy(double value, double oldValue, double newValue)
+        private double CalculateIntensity(double value, double oldValue, double newValue)
         {
             return oldValue == 0 ? newValue : Math.Round((value * newValue / oldValue));
         }
-        private void SetIntensy(double value)
+        private void SetIntensity(double value)
         {
-            intensy = value;
+            intensity = value;
             switch (WhoIsMax())
             {
                 case RGB_COLOR.RED:
-                    color_green = CalculateIntensy(color_green, color_red, value);
-                    color_blue = CalculateIntensy(color_blue, color_red, value);
+                    color_green = CalculateIntensity(color_green, color_red, value);
+                    color_blue = CalculateIntensity(color_blue, color_red, value);
                     color_red = value;
                     break;
 
                 case RGB_COLOR.GREEN:
-                    color_red = CalculateIntensy(color_red, color_green, value);
-                    color_blue = CalculateIntensy(color_blue, color_green, value);
+                    color_red = CalculateIntensity(color_red, color_green, value);
+                    color_blue = CalculateIntensity(color_blue, color_green, value);
                     color_green = value;
                     break;
 
                 case RGB_COLOR.BLUE:
-                    color_red = CalculateIntensy(color_red, color_blue, value);
-                    color_green = CalculateIntensy(color_green, color_blue, value);
+                    color_red = CalculateIntensity(color_red, color_blue, value);
+                    color_green = CalculateIntensity(color_green, color_blue, value);
                     color_blue = value;
                     break;
 
                 case RGB_COLOR.RED_GREEN:
-                    color_blue = CalculateIntensy(color_blue, color_red, value);
+                    color_blue = CalculateIntensity(color_blue, color_red, value);
                     color_red = value;
                     color_green = value;
                     break;
 
                 case RGB_COLOR.RED_BLUE:
-                    color_green = CalculateIntensy(color_green, color_red, value);
+                    color_green = CalculateIntensity(color_green, color_red, value);
                     color_red = value;
                     color_blue = value;
                     break;
 
                 case RGB_COLOR.GREEN_BLUE:
-                    color_red = CalculateIntensy(color_red, color_green, value);
+                    color_red = CalculateIntensity(color_red, color_green, value);
                     color_blue = value;
                     color_green = value;
                     break;
@@ -390,43 +390,43 @@ namespace fenrania.logic.Data
             if (color_green > value) value = color_green;
             return value;
         }
-        public void SetIntensyByMaster(double value, RGBValue master)
+        public void SetIntensityByMaster(double value, RGBValue master)
         {
-            intensy = value;
+            intensity = value;
             switch (WhoIsMax(master))
             {
                 case RGB_COLOR.RED:
-                    color_green = CalculateIntensy(master.ColorGreen, master.ColorRed, value);
-                    color_blue = CalculateIntensy(master.ColorBlue, master.ColorRed, value);
+                    color_green = CalculateIntensity(master.ColorGreen, master.ColorRed, value);
+                    color_blue = CalculateIntensity(master.ColorBlue, master.ColorRed, value);
                     color_red = value;
                     break;
 
                 case RGB_COLOR.GREEN:
-                    color_red = CalculateIntensy(master.ColorRed, master.ColorGreen, value);
-                    color_blue = CalculateIntensy(master.ColorBlue, master.ColorGreen, value);
+                    color_red = CalculateIntensity(master.ColorRed, master.ColorGreen, value);
+                    color_blue = CalculateIntensity(master.ColorBlue, master.ColorGreen, value);
                     color_green = value;
                     break;
 
                 case RGB_COLOR.BLUE:
-                    color_red = CalculateIntensy(master.ColorRed, master.ColorBlue, value);
-                    color_green = CalculateIntensy(master.ColorGreen, master.ColorBlue, value);
+                    color_red = CalculateIntensity(master.ColorRed, master.ColorBlue, value);
+                    color_green = CalculateIntensity(master.ColorGreen, master.ColorBlue, value);
                     color_blue = value;
                     break;
 
                 case RGB_COLOR.RED_GREEN:
-                    color_blue = CalculateIntensy(master.ColorBlue, master.ColorRed, value);
+                    color_blue = CalculateIntensity(master.ColorBlue, master.ColorRed, value);
                     color_red = value;
                     color_green = value;
                     break;
 
                 case RGB_COLOR.RED_BLUE:
-                    color_green = CalculateIntensy(master.ColorGreen, master.ColorRed, value);
+                    color_green = CalculateIntensity(master.ColorGreen, master.ColorRed, value);
                     color_red = value;
                     color_blue = value;
                     break;
 
                 case RGB_COLOR.GREEN_BLUE:
-                    color_red = CalculateIntensy(master.ColorRed, master.ColorGreen, value);
+                    color_red = CalculateIntensity(master.ColorRed, master.ColorGreen, value);
                     color_blue = value;
                     color_green = value;
                     break;

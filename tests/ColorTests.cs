@@ -78,20 +78,20 @@ namespace fenrania.logic.Selsatia.Tests
         public void IntensityScalesTheColoursByTheStrongest()
         {
             var rgb = new RGBValue(200, 100, 50);
-            Assert.Equal(200, rgb.Intensy);
+            Assert.Equal(200, rgb.Intensity);
 
-            rgb.Intensy = 100;
+            rgb.Intensity = 100;
             AssertRgb(100, 50, 25, rgb);
 
-            rgb.SetIntensyByMaster(100, new RGBValue(20, 200, 100));
+            rgb.SetIntensityByMaster(100, new RGBValue(20, 200, 100));
             AssertRgb(10, 100, 50, rgb);
-            rgb.SetIntensyByMaster(60, new RGBValue(20, 100, 200));
+            rgb.SetIntensityByMaster(60, new RGBValue(20, 100, 200));
             AssertRgb(6, 30, 60, rgb);
 
             var black = new RGBValue(0, 0, 0);
-            black.Intensy = 128;
+            black.Intensity = 128;
             AssertRgb(128, 128, 128, black);
-            black.SetIntensyByMaster(64, new RGBValue(0, 0, 0));
+            black.SetIntensityByMaster(64, new RGBValue(0, 0, 0));
             AssertRgb(64, 64, 64, black);
         }
 
